@@ -270,7 +270,7 @@ namespace DRADEVIO.OpenAPISDK.OpenSSLNET
                 Marshal.StructureToPtr(buffDat[i], hWrite,
                    false);
 
-                hWrite = (IntPtr)((int)(hWrite)
+                hWrite = (IntPtr)((long)(hWrite)
                    + Marshal.SizeOf(typeof(byte))
                    );
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Net.Sockets;
 using System.IO;
+using DRADEVIO.OpenAPISDK.OpenSSLNET;
 
 namespace DRADEVIO.OpenAPISDK.BaseLayer.DevRequest
 {
