@@ -81,7 +81,7 @@ namespace DRADEVIO.OpenAPISDK.OpenSSLNET
             IntPtr buffer = Marshal.AllocHGlobal(READ_BUFFER_SIZE);
             try
             {
-                while (!IsRequestComplete(received.ToArray()))
+                while (!IsRequestComplete(received))
                 {
                     int length = COpenSSL.SSL_read(m_ssl, buffer, READ_BUFFER_SIZE);
                     if (length > 0)
@@ -158,9 +158,9 @@ namespace DRADEVIO.OpenAPISDK.OpenSSLNET
         /// True once the header block has ended and the body holds Content-Length bytes (none
         /// without that header).
         /// </summary>
-        private static bool IsRequestComplete(Byte[] data)
+        private static bool IsRequestComplete(MemoryStream received)
         {
-            String text = Encoding.Latin1.GetString(data);
+            String text = Encoding.Latin1.GetString(received.GetBuffer(), 0, (int)received.Length);
             int headerEnd = text.IndexOf("\r\n\r\n", StringComparison.Ordinal);
             if (headerEnd < 0)
             {
@@ -168,7 +168,7 @@ namespace DRADEVIO.OpenAPISDK.OpenSSLNET
             }
             Match contentLength = ContentLengthPattern.Match(text.Substring(0, headerEnd));
             int bodyLength = contentLength.Success ? int.Parse(contentLength.Groups[1].Value) : 0;
-            return data.Length >= headerEnd + 4 + bodyLength;
+            return text.Length >= headerEnd + 4 + bodyLength;
         }
     }
 }
