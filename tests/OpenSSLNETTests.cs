@@ -1,6 +1,8 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading.Tasks;
 using DRADEVIO.OpenAPISDK.BaseLayer.DevRequest;
 using DRADEVIO.OpenAPISDK.OpenSSLNET;
@@ -10,8 +12,14 @@ namespace DRADEVIO.OpenAPISDK.Tests
 {
     public class OpenSSLNETTests
     {
+        [DllImport("ssleay32")]
+        private static extern IntPtr SSL_get_current_cipher(IntPtr ssl);
+
+        [DllImport("ssleay32")]
+        private static extern IntPtr SSL_get1_peer_certificate(IntPtr ssl);
+
         [Fact]
-        public async Task VerifySslNamesSelfSignedCertificate()
+        public async Task ConnectedSessionGivesVerifyResultAndOpenSSLStrings()
         {
             DevReqListener listener = new DevReqListener(new IPEndPoint(IPAddress.Loopback, 0), DevReqListenerTests.CertificateFile, null);
             DevReqDatList list = new DevReqDatList();
@@ -33,6 +41,14 @@ namespace DRADEVIO.OpenAPISDK.Tests
                 int unchanged = 99;
                 Assert.Null(COpenSSL.verify_ssl(IntPtr.Zero, ref unchanged));
                 Assert.Equal(99, unchanged);
+
+                Assert.Equal("TLSv1.3", Marshal.PtrToStringAnsi(COpenSSL.SSL_cipher_get_version(SSL_get_current_cipher(ssl))));
+                IntPtr certificate = SSL_get1_peer_certificate(ssl);
+                StringBuilder subject = new StringBuilder(256);
+                Assert.NotEqual(IntPtr.Zero, COpenSSL.X509_NAME_oneline(COpenSSL.X509_get_subject_name(certificate), subject, subject.Capacity));
+                Assert.Equal("/CN=localhost", subject.ToString());
+                COpenSSL.X509_free(certificate);
+                Assert.Equal("CN", Marshal.PtrToStringAnsi(COpenSSL.OBJ_nid2sn(13)));
             }
             finally
             {
@@ -76,7 +92,7 @@ namespace DRADEVIO.OpenAPISDK.Tests
             long[] openSsl = { 0, 1, 2, 3, 4, 5, 6, 7 };
             Assert.Equal(openSsl, Values(new openSsl_Error_Define()));
             Assert.Equal(openSsl, Values(new openSsl_Error_Define(typeof(String))));
-            Assert.Equal(new long[] { 10, 11, 12, 13, 14, 15, 0, 17 }, Values(new openSsl_Error_Define(typeof(SslErrors))));
+            Assert.Equal(new long[] { 10, 11, 12, 13, 14, 15, 16, 17 }, Values(new openSsl_Error_Define(typeof(SslErrors))));
         }
     }
 }

@@ -6,6 +6,7 @@ namespace DRADEVIO.OpenAPISDK.OpenSSLNET
     using global::System.Threading;
     using global::System.Runtime.InteropServices;
     using global::System.Security.Cryptography;
+    using global::System.Text;
 	/// <summary>
 	/// 処理名      : COpenSSL<br />
 	/// 処理概要    : OpenSSLを既存の関数を呼ぶため、C# でラップするものです。<br />
@@ -40,8 +41,11 @@ namespace DRADEVIO.OpenAPISDK.OpenSSLNET
         [DllImport(Libeay)]
         public static extern IntPtr X509_get_issuer_name(IntPtr x509);
 
+        /// <summary>
+        /// Writes the name into buf, which holds at least size characters. IntPtr.Zero means failure.
+        /// </summary>
         [DllImport(Libeay)]
-        public static extern string X509_NAME_oneline(IntPtr x509_name, string buf, int size);
+        public static extern IntPtr X509_NAME_oneline(IntPtr x509_name, StringBuilder buf, int size);
 
         /// <summary>
         /// type takes one of OpenSSL's SSL_FILETYPE_* constants and selects the file encoding.
@@ -136,8 +140,8 @@ namespace DRADEVIO.OpenAPISDK.OpenSSLNET
         [DllImport(Ssleay)]
         public static extern int SSL_set_cipher_list(IntPtr s, string str);
 
-        [DllImport(Ssleay)]
-        public static extern string SSL_cipher_get_version(IntPtr c);
+        [DllImport(Ssleay, EntryPoint = "SSL_CIPHER_get_version")]
+        public static extern IntPtr SSL_cipher_get_version(IntPtr c);
 
         /// <summary>
         /// Returns a counted reference that the caller releases with X509_free. Returns IntPtr.Zero
@@ -163,7 +167,7 @@ namespace DRADEVIO.OpenAPISDK.OpenSSLNET
         public static extern int SSL_read(IntPtr ssl, IntPtr buf, int num);
 
         [DllImport(Ssleay)]
-        public static extern int SSL_peek(IntPtr ssl, ref IntPtr buf, int num);
+        public static extern int SSL_peek(IntPtr ssl, IntPtr buf, int num);
 
         /// <summary>
         /// SSL書き込み
@@ -200,25 +204,25 @@ namespace DRADEVIO.OpenAPISDK.OpenSSLNET
 
         //Certificate ---------------------------------------
 
-        [DllImport(Ssleay)]
+        [DllImport(Libeay)]
         public static extern IntPtr X509_new();
 
-        [DllImport(Ssleay)]
+        [DllImport(Libeay)]
         public static extern void X509_free(IntPtr a);
 
-        [DllImport(Ssleay)]
+        [DllImport(Libeay)]
         public static extern int X509_get_ext_count(IntPtr x509);
 
         /// <summary>
         /// loc ranges from 0 to X509_get_ext_count(x509) - 1.
         /// </summary>
-        [DllImport(Ssleay)]
+        [DllImport(Libeay)]
         public static extern IntPtr X509_get_ext(IntPtr x509, int loc);
 
-        [DllImport(Ssleay)]
+        [DllImport(Libeay)]
         public static extern IntPtr X509_EXTENSION_get_object(IntPtr x509_ext);
 
-        [DllImport(Ssleay)]
+        [DllImport(Libeay)]
         public static extern IntPtr X509V3_EXT_get(IntPtr x509_ext);
 
         //ランダムジェネレータ
@@ -242,7 +246,7 @@ namespace DRADEVIO.OpenAPISDK.OpenSSLNET
 
         //SSLオブジェクト
         [DllImport(Libeay)]
-        public static extern string OBJ_nid2sn(int n);
+        public static extern IntPtr OBJ_nid2sn(int n);
 
         [DllImport(Libeay)]
         public static extern int OBJ_obj2nid(IntPtr asn1_object);
@@ -277,6 +281,7 @@ namespace DRADEVIO.OpenAPISDK.OpenSSLNET
 
             // num equals buffSize, so OpenSSL reads only the bytes written above.
             RAND_seed(hGlobal, buffSize);
+            Marshal.FreeHGlobal(hGlobal);
         }
 
         /// <summary>

@@ -36,8 +36,7 @@ namespace DRADEVIO.OpenAPISDK.OpenSSLNET
                 m_Val_SSL_ERROR_WANT_WRITE = (long)converter.ConvertFromString("SSL_ERROR_WANT_WRITE");
                 m_Val_SSL_ERROR_WANT_X509_LOOKUP = (long)converter.ConvertFromString("SSL_ERROR_WANT_X509_LOOKUP");
                 m_Val_SSL_ERROR_SYSCALL = (long)converter.ConvertFromString("SSL_ERROR_SYSCALL");
-                // SSL_ERROR_ZERO_RETURN is not read in this branch, so SslErrorZeroReturn stays 0
-                // afterwards.
+                m_Val_SSL_ERROR_ZERO_RETURN = (long)converter.ConvertFromString("SSL_ERROR_ZERO_RETURN");
                 m_Val_SSL_ERROR_WANT_CONNECT = (long)converter.ConvertFromString("SSL_ERROR_WANT_CONNECT");
             }
             else

@@ -43,7 +43,7 @@ namespace DRADEVIO.OpenAPISDK.BaseLayer.DevRequest
             // later loads it.
             if (!System.IO.File.Exists(certificateFilePath))
             {
-                IOException _e = new FileNotFoundException("Unable to find the specified file.", "certificateFilePath");
+                IOException _e = new FileNotFoundException("Unable to find the specified file.", certificateFilePath);
                 throw _e;
             }
             m_CertificateFile = certificateFilePath;
@@ -157,9 +157,15 @@ namespace DRADEVIO.OpenAPISDK.BaseLayer.DevRequest
                     // The write happens while holding m_Mutex, so no other holder of that mutex
                     // writes at the same time.
                     m_Mutex.WaitOne();
-                    // On success this holds the DoEvent result, not a fault.
-                    m_OpenSSLWrapper.SSL_writeDX(SoapFaultMessage);
-                    m_Mutex.ReleaseMutex();
+                    try
+                    {
+                        // On success this holds the DoEvent result, not a fault.
+                        m_OpenSSLWrapper.SSL_writeDX(SoapFaultMessage);
+                    }
+                    finally
+                    {
+                        m_Mutex.ReleaseMutex();
+                    }
                 }
             }
             finally

@@ -81,7 +81,7 @@ namespace DRADEVIO.OpenAPISDK.BaseLayer.Discovery
                     pInfo.RedirectStandardError = true;
                     pInfo.UseShellExecute = false;
                     pInfo.FileName = Exe;
-                    Process p = Process.Start(pInfo);
+                    using Process p = Process.Start(pInfo);
                     StreamReader stmrdr = p.StandardOutput;
                     // Empty output makes ReadLine return null, and Trim then throws. The catch
                     // then moves on to the next path.
