@@ -76,7 +76,7 @@ namespace DRADEVIO.OpenAPISDK.BaseLayer.DevRequest
                 throw _e;
             }
 
-            Byte[] SoapFaultMessage = null;
+            Byte[] ResponseMessage = null;
 
             // The inner catch turns every failure into a SOAP fault, and its finally always sends
             // a reply. The outer finally closes the connection even when that write throws.
@@ -130,7 +130,7 @@ namespace DRADEVIO.OpenAPISDK.BaseLayer.DevRequest
                     }
 
                     // リクエスト データの解析
-                    SoapFaultMessage = DoEvent(RequestIpAddress, RequestMsg, ref devReqDatList);
+                    ResponseMessage = DoEvent(RequestIpAddress, RequestMsg, ref devReqDatList);
                 }
                 catch (Exception e)
                 {
@@ -140,7 +140,7 @@ namespace DRADEVIO.OpenAPISDK.BaseLayer.DevRequest
                     }
                     // Replaces any partial result, so the reply after a failure is always a server
                     // error with a SOAP fault body.
-                    SoapFaultMessage = this.CreateResponseMessage(HTTP_HEADER_SERVER_ERR, HTTP_BODY_SOAP_FAULT);
+                    ResponseMessage = this.CreateResponseMessage(HTTP_HEADER_SERVER_ERR, HTTP_BODY_SOAP_FAULT);
                 }
                 finally
                 {
@@ -159,8 +159,7 @@ namespace DRADEVIO.OpenAPISDK.BaseLayer.DevRequest
                     m_Mutex.WaitOne();
                     try
                     {
-                        // On success this holds the DoEvent result, not a fault.
-                        m_OpenSSLWrapper.SSL_writeDX(SoapFaultMessage);
+                        m_OpenSSLWrapper.SSL_writeDX(ResponseMessage);
                     }
                     finally
                     {
