@@ -274,9 +274,7 @@ namespace DRADEVIO.OpenAPISDK.OpenSSLNET
                 Marshal.StructureToPtr(buffDat[i], hWrite,
                    false);
 
-                hWrite = (IntPtr)((long)(hWrite)
-                   + Marshal.SizeOf(typeof(byte))
-                   );
+                hWrite += Marshal.SizeOf(typeof(byte));
             }
 
             // num equals buffSize, so OpenSSL reads only the bytes written above.

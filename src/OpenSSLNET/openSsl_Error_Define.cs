@@ -25,7 +25,7 @@ namespace DRADEVIO.OpenAPISDK.OpenSSLNET
             // TypeDescriptor.GetConverter throws ArgumentNullException when typErr is null.
             System.ComponentModel.TypeConverter converter = System.ComponentModel.TypeDescriptor.GetConverter(typErr);
 
-            if (typErr.IsEnum == true)
+            if (typErr.IsEnum)
             {
                 // The enum must define every name read here, or ConvertFromString throws. The
                 // (long) unbox succeeds only when the enum's underlying type is long; otherwise it

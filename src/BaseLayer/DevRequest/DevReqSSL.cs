@@ -30,21 +30,18 @@ namespace DRADEVIO.OpenAPISDK.BaseLayer.DevRequest
             // socket.
             if (socket == null)
             {
-                ArgumentNullException _e = new ArgumentNullException("socket");
-                throw _e;
+                throw new ArgumentNullException("socket");
             }
             m_ClientSocket = socket;
             if (certificateFilePath == null)
             {
-                ArgumentNullException _e = new ArgumentNullException("certificateFilePath");
-                throw _e;
+                throw new ArgumentNullException("certificateFilePath");
             }
             // Existence is checked only here. The file must still be readable when InitSSLServer
             // later loads it.
             if (!System.IO.File.Exists(certificateFilePath))
             {
-                IOException _e = new FileNotFoundException("Unable to find the specified file.", certificateFilePath);
-                throw _e;
+                throw new FileNotFoundException("Unable to find the specified file.", certificateFilePath);
             }
             m_CertificateFile = certificateFilePath;
         }

@@ -82,11 +82,9 @@ namespace DRADEVIO.OpenAPISDK.BaseLayer.Discovery
                     pInfo.UseShellExecute = false;
                     pInfo.FileName = Exe;
                     using Process p = Process.Start(pInfo);
-                    StreamReader stmrdr = p.StandardOutput;
                     // Empty output makes ReadLine return null, and Trim then throws. The catch
                     // then moves on to the next path.
-                    string result = stmrdr.ReadLine().Trim();
-                    return result;
+                    return p.StandardOutput.ReadLine().Trim();
                 }
                 catch
                 {
